@@ -38,8 +38,6 @@ namespace UnityEngine
         public static bool operator ==(Object a, Object b) => !a || !b ? !a && !b : ReferenceEquals(a, b);
         public static bool operator !=(Object a, Object b) => !(a == b);
 
-        public override string ToString() => $"{name} ({GetType().Name})";
-
         public static void Destroy(Object obj) => DestroyImmediate(obj);
 
         public static void DestroyImmediate(Object obj)
