@@ -109,7 +109,7 @@ namespace UnityEngine
             copy = value;
             switch (value)
             {
-                case null: return type.IsValueType == false;
+                case null: return true;
                 case Object obj:
                     if (copies.TryGetValue(obj, out var mapped)) copy = mapped;
                     return true;

@@ -74,9 +74,9 @@ public static class GameWorld
             case "wait": Wait(float.Parse(argument, System.Globalization.CultureInfo.InvariantCulture)); return true;
             case "set":
                 var key = argument.Split(' ')[0];
-                var dot = key.IndexOf('.');
-                Plugin.Config[key.Substring(0, dot), key.Substring(dot + 1)].SetSerializedValue(argument.Substring(key.Length));
-                Say($"{key} is {Plugin.Config[key.Substring(0, dot), key.Substring(dot + 1)].GetSerializedValue()}");
+                var entry = Plugin.Config[key.Substring(0, key.IndexOf('.')), key.Substring(key.IndexOf('.') + 1)];
+                entry.SetSerializedValue(argument.Substring(key.Length));
+                Say($"{key} is {entry.GetSerializedValue()}");
                 break;
             case "leave" or "craft" or "equip" or "unequip" or "drop" when !player:
                 Say("No character is in the world: enter NAME first");
