@@ -69,12 +69,12 @@ namespace Dresses
             foreach (var (item, amount, perLevel) in def.Recipe)
                 itemConfig.AddRequirement(item, amount, perLevel);
 
-            var item_ = new CustomItem(def.Id, BasePrefab, itemConfig);
-            if (!item_.ItemPrefab)
+            var customItem = new CustomItem(def.Id, BasePrefab, itemConfig);
+            if (!customItem.ItemPrefab)
                 throw new InvalidOperationException($"Could not clone {BasePrefab}.");
             // This is the clone's own shared data. It is replaced below, not edited, so the
             // trousers keep their material.
-            var shared = item_.ItemDrop.m_itemData.m_shared;
+            var shared = customItem.ItemDrop.m_itemData.m_shared;
 
             if (!shared.m_armorMaterial)
                 throw new InvalidOperationException($"{BasePrefab} has no armour material to paint the legs with.");
@@ -96,7 +96,7 @@ namespace Dresses
             // skinned mesh read from the character's own body, nudged outward
             // along the body's normals. Its material is the vanilla dress's,
             // carrying the boots' texture.
-            var shell = AddShell(item_.ItemPrefab, def, texture);
+            var shell = AddShell(customItem.ItemPrefab, def, texture);
 
             var icon = RenderIcon(def);
             if (icon != null) shared.m_icons = new[] { icon };
@@ -105,7 +105,7 @@ namespace Dresses
             // Jotunn accepts the item.
             Hashes.Add(def.Id.GetStableHashCode());
             // A refusal throws. AddItems catches it, logs it and goes on with the next definition.
-            if (!ItemManager.Instance.AddItem(item_))
+            if (!ItemManager.Instance.AddItem(customItem))
                 throw new InvalidOperationException($"Jotunn refused to add {def.Id}.");
             DressesPlugin.Log.LogInfo(
                 $"Added {def.Id}: cloned from {BasePrefab}, leg texture {texture.width}x{texture.height}, " +

@@ -67,12 +67,12 @@ namespace Dresses
             foreach (var (item, amount, perLevel) in def.Recipe)
                 itemConfig.AddRequirement(item, amount, perLevel);
 
-            var item_ = new CustomItem(def.Id, def.BasePrefab, itemConfig);
-            if (!item_.ItemPrefab)
+            var customItem = new CustomItem(def.Id, def.BasePrefab, itemConfig);
+            if (!customItem.ItemPrefab)
                 throw new InvalidOperationException($"Could not clone {def.BasePrefab}.");
             // The clone's own shared data; its materials are replaced, not edited, so the base
             // dress keeps its look.
-            var shared = item_.ItemDrop.m_itemData.m_shared;
+            var shared = customItem.ItemDrop.m_itemData.m_shared;
             if (!shared.m_armorMaterial)
                 throw new InvalidOperationException($"{def.BasePrefab} has no armour material to paint the body with.");
 
@@ -83,7 +83,7 @@ namespace Dresses
             shared.m_armorMaterial = body;
 
             // The skirt: the skinned meshes the game moves onto the character when worn.
-            var attach = item_.ItemPrefab.transform.Find("attach_skin");
+            var attach = customItem.ItemPrefab.transform.Find("attach_skin");
             var skirts = attach ? attach.GetComponentsInChildren<SkinnedMeshRenderer>(true) : new SkinnedMeshRenderer[0];
             if (skirts.Length == 0)
                 throw new InvalidOperationException($"{def.BasePrefab} has no skirt under attach_skin.");
@@ -103,7 +103,7 @@ namespace Dresses
                 if (def.Wide) skirt.sharedMesh = Widened(def, skirt, cut);
             }
 
-            var icon = RenderManager.Instance.Render(new RenderManager.RenderRequest(item_.ItemPrefab));
+            var icon = RenderManager.Instance.Render(new RenderManager.RenderRequest(customItem.ItemPrefab));
             if (icon)
             {
                 shared.m_icons = new[] { icon };
@@ -113,7 +113,7 @@ namespace Dresses
             // IsGown matches against this stable hash of the id, for LegArmourUnderGown.
             Hashes.Add(def.Id.GetStableHashCode());
             // A refusal throws. AddItems catches it, logs it and goes on with the next definition.
-            if (!ItemManager.Instance.AddItem(item_))
+            if (!ItemManager.Instance.AddItem(customItem))
                 throw new InvalidOperationException($"Jotunn refused to add {def.Id}.");
             DressesPlugin.Log.LogInfo(
                 $"Added {def.Id}: cloned from {def.BasePrefab}, design {texture.width}x{texture.height}, glow {emission}, " +
