@@ -153,15 +153,15 @@ namespace Dresses
                 else                                         // two corners under: a quad
                 {
                     int a = 0; while (height[triangles[t + a]] <= shape.Top) a++;
-                    int b = triangles[t + a];                // above
+                    int above = triangles[t + a];
                     int u = triangles[t + (a + 1) % 3];
                     int v = triangles[t + (a + 2) % 3];
                     int bu = Keep(u), bv = Keep(v);
-                    // The quad's two triangles follow u, v, then the cuts towards b, which keeps
-                    // the original winding.
-                    int cb = Cut(v, b), cu = Cut(u, b);
-                    outTriangles.Add(bu); outTriangles.Add(bv); outTriangles.Add(cb);
-                    outTriangles.Add(bu); outTriangles.Add(cb); outTriangles.Add(cu);
+                    // The quad's two triangles follow u, v, then the cuts towards above, which
+                    // keeps the original winding.
+                    int cv = Cut(v, above), cu = Cut(u, above);
+                    outTriangles.Add(bu); outTriangles.Add(bv); outTriangles.Add(cv);
+                    outTriangles.Add(bu); outTriangles.Add(cv); outTriangles.Add(cu);
                 }
             }
 
